@@ -1,0 +1,74 @@
+using System.IO;
+using System;
+using NAudio.Wave;
+using NAudio.Lame;
+using UnityEngine;
+
+public static class EncodeMP3
+{
+    public static void convert(AudioClip clip, string path, int bitRate)
+    {
+        // The check is case-sensitive, so a name ending in ".MP3" still gets ".mp3" appended.
+        if (!path.EndsWith(".mp3"))
+        { // File name is not ending with .mp3 
+            path += ".mp3"; // Appending extension to the filename.
+        }
+        ConvertAndWrite(clip, path, bitRate); // Conversion
+    }
+
+    static void ConvertAndWrite(AudioClip clip, string path, int bitRate)
+    {
+        // GetData fills interleaved frames, so the buffer needs samples per channel times
+        // channels; a stereo clip of 1000 frames needs 2000 floats.
+        var samples = new float[clip.samples * clip.channels]; // Matrix of clip channels and samples
+        clip.GetData(samples, 0); // Getting audio data from audioClip float array
+        short[] intData = new short[samples.Length];
+        // Converting in 2 byte float array to be Int16
+
+        // Creating byte array that will actually store the audio data
+        Byte[] bytesData = new Byte[samples.Length * 2];
+
+        // Multiple to rescale data from [-1, 1] to [-32768, +32767]
+        float rescaleFactor = 32767;
+
+        for (int i = 0; i < samples.Length; i++)
+        {
+            // Samples outside [-1, 1] overflow the short cast instead of clipping; 0.5 becomes
+            // 16383.
+            intData[i] = (short)(samples[i] * rescaleFactor);
+            Byte[] byteArr = new Byte[2];
+            byteArr = BitConverter.GetBytes(intData[i]);
+            // BitConverter uses machine byte order, which is little-endian on the platforms Unity
+            // desktop targets, matching the PCM layout.
+            byteArr.CopyTo(bytesData, i * 2);
+        }
+
+        //Save the file and get it to the provided path
+        File.WriteAllBytes(path, ConvertWavToMp3(bytesData, bitRate));
+    }
+
+    /// <summary>
+    /// The default WaveFormat is 44.1 kHz 16-bit stereo, so a clip with another rate or channel
+    /// count is encoded at the wrong speed or pitch.
+    /// </summary>
+    static byte[] ConvertWavToMp3(byte[] wavFile, int bitRate)
+    {
+        // Stream to get memory stream from byte array
+        var retMs = new MemoryStream();
+
+        // Stream to read raw memory stream receivede from the byte array
+        // Second Parameter for raw memory stream is the format of the byte array you want to create
+        var rawSourceWaveStream = new RawSourceWaveStream(new MemoryStream(wavFile), new NAudio.Wave.WaveFormat());
+
+        // Getting the LameMP3FileWriter ready to write received stream with the specified bitrate.
+        var writer = new LameMP3FileWriter(retMs, rawSourceWaveStream.WaveFormat, bitRate);
+
+        // Copying source to target, here sourcce is rawSourceWaveStream and target is the writer
+        rawSourceWaveStream.CopyTo(writer);
+        // Flush pushes buffered frames into retMs before ToArray reads it.
+        writer.Flush();
+
+        // Converting memory stream to array and returning
+        return retMs.ToArray();
+    }
+}
