@@ -44,21 +44,21 @@ public static class EncodeMP3
         }
 
         //Save the file and get it to the provided path
-        File.WriteAllBytes(path, ConvertWavToMp3(bytesData, bitRate));
+        File.WriteAllBytes(path, ConvertWavToMp3(bytesData, bitRate, new NAudio.Wave.WaveFormat(clip.frequency, 16, clip.channels)));
     }
 
     /// <summary>
-    /// The default WaveFormat is 44.1 kHz 16-bit stereo, so a clip with another rate or channel
-    /// count is encoded at the wrong speed or pitch.
+    /// The format is the clip's own rate and channel count at 16 bits, so the MP3 keeps its speed
+    /// and pitch.
     /// </summary>
-    static byte[] ConvertWavToMp3(byte[] wavFile, int bitRate)
+    static byte[] ConvertWavToMp3(byte[] wavFile, int bitRate, NAudio.Wave.WaveFormat format)
     {
         // Stream to get memory stream from byte array
         var retMs = new MemoryStream();
 
         // Stream to read raw memory stream receivede from the byte array
         // Second Parameter for raw memory stream is the format of the byte array you want to create
-        var rawSourceWaveStream = new RawSourceWaveStream(new MemoryStream(wavFile), new NAudio.Wave.WaveFormat());
+        var rawSourceWaveStream = new RawSourceWaveStream(new MemoryStream(wavFile), format);
 
         // Getting the LameMP3FileWriter ready to write received stream with the specified bitrate.
         var writer = new LameMP3FileWriter(retMs, rawSourceWaveStream.WaveFormat, bitRate);

@@ -56,6 +56,10 @@ public class PlayMusic : MonoBehaviour
     [SerializeField]
     private GameObject _interWarning;
 
+    [Tooltip("联网检测地址")]
+    [SerializeField]
+    private string _probeUrl = "http://m801.music.126.net/20230627002413/e641396b847652bc1a4948026918fffa/jdymusic/obj/wo3DlMOGwrbDjj7DisKw/19393177459/b738/d5bd/3457/63d1f2c5eebd715bfec96dec84758fd9.mp3";
+
     /// <summary>
     /// A second copy destroys itself, so instance always points at the first PlayMusic awakened.
     /// </summary>
@@ -377,8 +381,8 @@ public class PlayMusic : MonoBehaviour
             {
                 AudioClip audioClip = DownloadHandlerAudioClip.GetContent(uwr);
                 // The clip name is the file name without folder or extension, cut at the last
-                // backslash, so it expects Windows-style paths.
-                audioClip.name = path.Remove(0, path.LastIndexOf('\\') + 1);
+                // backslash or slash.
+                audioClip.name = path.Remove(0, path.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                 audioClip.name = audioClip.name.Substring(0, audioClip.name.LastIndexOf('.'));
                 if (_audioClips.Count == 0)
                 {
@@ -499,7 +503,7 @@ public class PlayMusic : MonoBehaviour
     /// </summary>
     private IEnumerator CI()
     {
-        string url = "http://m801.music.126.net/20230627002413/e641396b847652bc1a4948026918fffa/jdymusic/obj/wo3DlMOGwrbDjj7DisKw/19393177459/b738/d5bd/3457/63d1f2c5eebd715bfec96dec84758fd9.mp3";
+        string url = _probeUrl;
         using (UnityWebRequest wb = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.MPEG))
         {
             yield return wb.SendWebRequest();
