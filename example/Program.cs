@@ -150,7 +150,7 @@ static class Program
         {
             GameObject bar = Make("Bar", bars);
             bar.AddComponent<Image>();
-            ((RectTransform)bar.transform).rect = new Rect { width = 10, height = 100 };
+            ((RectTransform)bar.transform).rect = new Rect { height = 100 };
         }
         GameObject interWarning = Popup("InterWarning", background);
 
@@ -183,6 +183,15 @@ static class Program
         Set(playingSlider, "_nowTime", Child<Text>("NowTime", progress));
         Set(playingSlider, "_allTime", Child<Text>("AllTime", progress));
 
+        if (clipFile != null)
+        {
+            // The clip is decoded as a download is, by its file's extension.
+            AudioType type = Enum.TryParse(Path.GetExtension(clipFile).TrimStart('.'), true, out AudioType t) ? t : AudioType.MPEG;
+            UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip("file://" + Path.GetFullPath(clipFile), type);
+            request.SendWebRequest();
+            Make("Converter", null).AddComponent<ExampleConvert>().clip = DownloadHandlerAudioClip.GetContent(request);
+        }
+
         GameObject prefabs = Make("Prefabs", null, false);
         GameObject resultRow = Make("ResultRow", prefabs);
         SetSearchDetail setSearchDetail = resultRow.AddComponent<SetSearchDetail>();
@@ -207,14 +216,5 @@ static class Program
         Set(playMusic, "_interWarning", interWarning);
         Set(playMusic, "_probeUrl", "file://" + Application.dataPath + "/site/boat.mp3");
         Set(musicAnim, "_uiParent", bars);
-
-        if (clipFile != null)
-        {
-            // The clip is decoded as a download is, by its file's extension.
-            AudioType type = Enum.TryParse(Path.GetExtension(clipFile).TrimStart('.'), true, out AudioType t) ? t : AudioType.MPEG;
-            UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip("file://" + Path.GetFullPath(clipFile), type);
-            request.SendWebRequest();
-            Make("Converter", null).AddComponent<ExampleConvert>().clip = DownloadHandlerAudioClip.GetContent(request);
-        }
     }
 }

@@ -199,7 +199,6 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float width { get; set; }
         public float height { get; set; }
     }
 

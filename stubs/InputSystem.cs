@@ -180,14 +180,11 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.Utilities
 {
-    public struct ReadOnlyArray<TValue> : IEnumerable<TValue>
+    public struct ReadOnlyArray<TValue>
     {
         readonly TValue[] array;
         public ReadOnlyArray(TValue[] array) => this.array = array;
         public int Count => array.Length;
-        public TValue this[int index] => array[index];
-        public IEnumerator<TValue> GetEnumerator() => ((IEnumerable<TValue>)array).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
 
