@@ -68,14 +68,11 @@ static class Program
         }
     }
 
-    static IEnumerable<GameObject> Active(IEnumerable<Transform> list) =>
-        list.Where(t => t.gameObject.activeSelf).SelectMany(t => Active(Children(t)).Prepend(t.gameObject));
-
     static IEnumerable<Transform> Children(Transform t) => Enumerable.Range(0, t.childCount).Select(t.GetChild);
 
     // The n-th active object of that name, in hierarchy order; "(Clone)" is ignored.
     static GameObject Find(string name, int n) =>
-        Active(Player.Roots).Where(g => g.name == name || g.name == name + "(Clone)").ElementAt(n - 1);
+        Player.Active().Where(g => g.name == name || g.name == name + "(Clone)").ElementAt(n - 1);
 
     static void Show(IEnumerable<Transform> list, int depth)
     {

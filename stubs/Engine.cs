@@ -242,10 +242,11 @@ namespace UnityEngine
 
         public static IReadOnlyList<Transform> Roots => roots;
 
-        internal static IEnumerable<GameObject> Active() => Active(roots);
+        /// <summary>The active objects, in hierarchy order.</summary>
+        public static IEnumerable<GameObject> Active() => Active(roots);
 
         static IEnumerable<GameObject> Active(List<Transform> list) =>
-            list.ToArray().Where(t => t.gameObject.activeSelf).SelectMany(t => Active(t.children).Prepend(t.gameObject));
+            list.Where(t => t.gameObject.activeSelf).SelectMany(t => Active(t.children).Prepend(t.gameObject));
 
         internal static bool Step(IEnumerator routine)
         {
