@@ -101,8 +101,7 @@ namespace UnityEngine.InputSystem
         public bool enabled { get; private set; }
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) =>
-            actions.FirstOrDefault(a => a.name == actionNameOrId || a.id == actionNameOrId)
-            ?? (throwIfNotFound ? throw new ArgumentException("no action " + actionNameOrId) : (InputAction)null);
+            InputActionAsset.Find(actions, a => a.name == actionNameOrId || a.id == actionNameOrId, throwIfNotFound, "action " + actionNameOrId);
 
         public void Enable() => SetEnabled(true);
         public void Disable() => SetEnabled(false);
@@ -147,12 +146,14 @@ namespace UnityEngine.InputSystem
         }
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false) =>
-            maps.FirstOrDefault(m => m.name == nameOrId || m.id == nameOrId)
-            ?? (throwIfNotFound ? throw new ArgumentException("no action map " + nameOrId) : (InputActionMap)null);
+            Find(maps, m => m.name == nameOrId || m.id == nameOrId, throwIfNotFound, "action map " + nameOrId);
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) =>
-            this.FirstOrDefault(a => a.name == actionNameOrId || a.id == actionNameOrId)
-            ?? (throwIfNotFound ? throw new ArgumentException("no action " + actionNameOrId) : (InputAction)null);
+            Find(this, a => a.name == actionNameOrId || a.id == actionNameOrId, throwIfNotFound, "action " + actionNameOrId);
+
+        /// <summary>The first item that matches; when there is none, null or, if asked, an error.</summary>
+        internal static T Find<T>(IEnumerable<T> items, Func<T, bool> match, bool throwIfNotFound, string what) where T : class =>
+            items.FirstOrDefault(match) ?? (throwIfNotFound ? throw new ArgumentException("no " + what) : null);
 
         /// <summary>The index, within its action's bindings, of the first binding that the mask matches, else -1.</summary>
         public int FindBinding(InputBinding mask, out InputAction action)
