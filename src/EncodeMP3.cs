@@ -33,9 +33,9 @@ public static class EncodeMP3
 
         for (int i = 0; i < samples.Length; i++)
         {
-            // Samples outside [-1, 1] overflow the short cast instead of clipping; 0.5 becomes
+            // Samples outside [-1, 1] are clipped so the short cast cannot overflow; 0.5 becomes
             // 16383.
-            intData[i] = (short)(samples[i] * rescaleFactor);
+            intData[i] = (short)(Math.Clamp(samples[i], -1f, 1f) * rescaleFactor);
             Byte[] byteArr = new Byte[2];
             byteArr = BitConverter.GetBytes(intData[i]);
             // BitConverter uses machine byte order, which is little-endian on the platforms Unity
@@ -67,6 +67,7 @@ public static class EncodeMP3
         rawSourceWaveStream.CopyTo(writer);
         // Flush pushes buffered frames into retMs before ToArray reads it.
         writer.Flush();
+        writer.Dispose();
 
         // Converting memory stream to array and returning
         return retMs.ToArray();

@@ -18,7 +18,7 @@ public class OpenFileByWin32 : MonoBehaviour
         dialog.initialDir = Application.dataPath;
         dialog.title = "Open File Dialog";
         dialog.defExt = "mp3";
-        dialog.flags = 0x00080000 | 0x00001000 | 0x00000800 | 0x00000200 | 0x00000008;
+        dialog.flags = 0x00080000 | 0x00001000 | 0x00000800 | 0x00000008;
         if (DialogShow.GetOpenFileName(dialog))
         {
             // dialog.file still holds the whole buffer, including trailing NUL characters after

@@ -146,12 +146,12 @@ public class PlayMusic : MonoBehaviour
         p.Start();//启动程序
 
         Debug.Log("getting lyric");
-        p.BeginOutputReadLine();//开始异步读取
-        // The handler is attached after BeginOutputReadLine, so lines written before this point
-        // may not be logged.
         p.OutputDataReceived += new DataReceivedEventHandler(Out_RecvData);//当一个输出序列数据发送时返回时发生。
+        p.BeginOutputReadLine();//开始异步读取
+        p.BeginErrorReadLine();//同时读走错误输出，免得管道写满后进程卡住
         Console.ReadLine();
         p.WaitForExit();//等待程序执行完退出进程
+        p.Close();//释放进程和它的管道
         SetLyric();
         yield return p;
     }
@@ -290,7 +290,7 @@ public class PlayMusic : MonoBehaviour
         using (UnityWebRequest uwr = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.MPEG))
         {
             yield return uwr.SendWebRequest();
-            if (uwr.isNetworkError)
+            if (uwr.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError(uwr.error);
             }

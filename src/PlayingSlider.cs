@@ -33,6 +33,12 @@ public class PlayingSlider : MonoBehaviour
 
     }
 
+    private void OnDestroy()
+    {
+        // Disabled so that later mouse releases no longer reach this destroyed slider.
+        _userInput.Disable();
+    }
+
     // Start is called before the first frame update
     void Start()
     {

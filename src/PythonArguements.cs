@@ -120,10 +120,12 @@ public class PythonArguements : MonoBehaviour
         p.Start();//启动程序
 
         // Output is only logged; the results themselves are read from the musicinfo file.
-        p.BeginOutputReadLine();//开始异步读取
         p.OutputDataReceived += new DataReceivedEventHandler(Out_RecvData);//当一个输出序列数据发送时返回时发生。
+        p.BeginOutputReadLine();//开始异步读取
+        p.BeginErrorReadLine();//同时读走错误输出，免得管道写满后进程卡住
         Console.ReadLine();
         p.WaitForExit();//等待程序执行完退出进程
+        p.Close();//释放进程和它的管道
         GetDetail();
         yield return p;
         

@@ -79,10 +79,12 @@ public class SetSearchDetail : MonoBehaviour
         p.StartInfo.CreateNoWindow = true;//不显示程序窗口
         p.Start();//启动程序
 
-        p.BeginOutputReadLine();//开始异步读取
         p.OutputDataReceived += new DataReceivedEventHandler(Out_RecvData);//当一个输出序列数据发送时返回时发生。
+        p.BeginOutputReadLine();//开始异步读取
+        p.BeginErrorReadLine();//同时读走错误输出，免得管道写满后进程卡住
         Console.ReadLine();
         p.WaitForExit();//等待程序执行完退出进程
+        p.Close();//释放进程和它的管道
         // The flag is set by the output handler while the crawler runs. It is never reset, so once
         // this row is marked VIP it stays blocked.
         if (!_isVip)

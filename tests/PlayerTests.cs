@@ -12,8 +12,9 @@ public class PlayerTests
 {
     static readonly string DataFolder = AppContext.BaseDirectory.TrimEnd('/');
 
-    // Runs the program and returns what each `show` printed, in order.
-    static List<string> Run(string commands, string arguments = "")
+    // Runs the program and returns what each `show` printed, in order. With noisyTools, the Python
+    // tools trace their imports, some 100 KB, to standard error.
+    static List<string> Run(string commands, string arguments = "", bool noisyTools = false)
     {
         var start = new ProcessStartInfo("dotnet", "example.dll " + arguments)
         {
@@ -21,10 +22,16 @@ public class PlayerTests
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
+        start.Environment["PYTHONVERBOSE"] = noisyTools ? "2" : "";
         using Process program = Process.Start(start);
         program.StandardInput.Write(commands.Replace("; ", "\n") + "\nquit\n");
         program.StandardInput.Close();
-        string output = program.StandardOutput.ReadToEnd();
+        var reading = program.StandardOutput.ReadToEndAsync();
+        if (!reading.Wait(TimeSpan.FromSeconds(60)))
+        {
+            program.Kill(true);
+        }
+        string output = reading.Result;
         program.WaitForExit();
         Assert.Equal(0, program.ExitCode);
         var shows = new List<string>();
@@ -42,15 +49,15 @@ public class PlayerTests
         return shows;
     }
 
-    static string Tone(string name, int rate, int channels, double seconds, double frequency)
+    static string Tone(string name, int rate, int channels, double seconds, double frequency, double amplitude = 0.5)
     {
         string path = Path.Combine(Path.GetTempPath(), name);
-        using var writer = new WaveFileWriter(path, new WaveFormat(rate, 16, channels));
+        using var writer = new WaveFileWriter(path, WaveFormat.CreateIeeeFloatWaveFormat(rate, channels));
         for (int i = 0; i < rate * seconds; i++)
         {
             for (int c = 0; c < channels; c++)
             {
-                writer.WriteSample((float)(0.5 * Math.Sin(2 * Math.PI * frequency * i / rate)));
+                writer.WriteSample((float)(amplitude * Math.Sin(2 * Math.PI * frequency * i / rate)));
             }
         }
         return path;
@@ -74,7 +81,8 @@ public class PlayerTests
     {
         string mp3 = Path.Combine(DataFolder, "convertedMp3.mp3");
         File.Delete(mp3);
-        Run("", Wav);
+        // Peaks above full scale are clipped, not wrapped round to the other sign.
+        Run("", Tone("loud.wav", 22050, 1, 1, 500, 1.2));
         using var decoded = new NLayer.MpegFile(mp3);
         var samples = new float[decoded.SampleRate * 4];
         int n = decoded.ReadSamples(samples, 0, samples.Length) / decoded.Channels;
@@ -194,5 +202,9 @@ public class PlayerTests
         Assert.Contains("VIP popup", shows[1]);
         Assert.Equal(3, shows[1].Split("Cell(Clone)").Length - 1);
         Assert.DoesNotContain("VIP", shows[2]);
+
+        // Tools that write much to standard error still search, fetch the song and its lyric.
+        shows = Run("type Search boat; click SearchButton; click Listen; wait 0.1; show", noisyTools: true);
+        Assert.Contains("Lyric text=\"A paper boat on the river\\nFloats away with my song\"", shows[0]);
     }
 }
