@@ -38,7 +38,7 @@ public class PythonArguements : MonoBehaviour
 
     [Tooltip("所有结果")]
     [SerializeField]
-    private List<GameObject> _SreachOuput = new List<GameObject>();
+    private List<GameObject> _SearchOutput = new List<GameObject>();
 
     [SerializeField]
     GameObject _SearchDetailPrefab;
@@ -89,18 +89,18 @@ public class PythonArguements : MonoBehaviour
     {
         if (_songsName.Count > 0 && _singersName.Count > 0 && _songsId.Count > 0)
         {
-            for(int i = _SreachOuput.Count - 1; i >=0; i--)
+            for(int i = _SearchOutput.Count - 1; i >=0; i--)
             {
-                Destroy(_SreachOuput[i]);
+                Destroy(_SearchOutput[i]);
             }
-            _SreachOuput.Clear();
+            _SearchOutput.Clear();
 
 
             for (int i = 0; i < _songsName.Count; i++)
             {
                 GameObject go = Instantiate(_SearchDetailPrefab, _SearchDetailPosition);
                 go.GetComponent<SetSearchDetail>().Setname(_songsName[i], _singersName[i], _songsId[i]);
-                _SreachOuput.Add(go);
+                _SearchOutput.Add(go);
             }
         }
     }
