@@ -20,7 +20,7 @@ public class MusicAnim : MonoBehaviour
 
     private float[] _samples;
 
-    private bool _ic = true;
+    private bool _isRaising = true;
 
     void Awake()
     {
@@ -77,32 +77,32 @@ public class MusicAnim : MonoBehaviour
     }
 
     /// <summary>
-    /// The _ic flag is shared by all bars, so one bar reaching its limit flips the direction for
-    /// every bar.
+    /// The _isRaising flag is shared by all bars, so one bar reaching its limit flips the direction
+    /// for every bar.
     /// </summary>
     private void ChangeColor(Image ig)
     {
         Debug.Log(ig.color);
         // Raises red, then green, then blue by 0.001 per call up to 0.95, then lowers them the
         // same way down to 0.05.
-        if (ig.color.r <= 0.95 && _ic)
+        if (ig.color.r <= 0.95 && _isRaising)
         {
             ig.color = new Color(ig.color.r + 0.001f, ig.color.g, ig.color.b, ig.color.a);
         }
 
-        else if (ig.color.g <= 0.95 && _ic)
+        else if (ig.color.g <= 0.95 && _isRaising)
         {
             ig.color = new Color(ig.color.r, ig.color.g + 0.001f, ig.color.b, ig.color.a);
         }
 
-        else if (ig.color.b <= 0.95 && _ic)
+        else if (ig.color.b <= 0.95 && _isRaising)
         {
             ig.color = new Color(ig.color.r, ig.color.g, ig.color.b + 0.001f, ig.color.a);
         }
 
         else
         {
-            _ic = false;
+            _isRaising = false;
             if (ig.color.r >= 0.05)
             {
                 ig.color = new Color(ig.color.r - 0.001f, ig.color.g, ig.color.b, ig.color.a);
@@ -117,7 +117,7 @@ public class MusicAnim : MonoBehaviour
             }
             else
             {
-                _ic = true;
+                _isRaising = true;
             }
         }
     }

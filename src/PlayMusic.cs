@@ -103,9 +103,9 @@ public class PlayMusic : MonoBehaviour
             SetMusicDetail();
         }
 
-        // Starts a new connectivity probe every frame; _ic holds whichever probe finished last,
-        // and it stays false until the first one completes.
-        StartCoroutine(CI());
+        // Starts a new connectivity probe every frame; _isOnline holds whichever probe finished
+        // last, and it stays false until the first one completes.
+        StartCoroutine(CheckOnline());
     }
 
     void SetMusicDetail()
@@ -485,10 +485,10 @@ public class PlayMusic : MonoBehaviour
         _songname.text = _audioSource.clip.name;
     }
 
-    private bool _ic = false;
+    private bool _isOnline = false;
     public bool InternatCheck()
     {
-        return _ic;
+        return _isOnline;
     }
 
     public void ShowInterTip()
@@ -501,7 +501,7 @@ public class PlayMusic : MonoBehaviour
     /// Treats only a connection error as offline. HTTP errors, such as an expired link, still count
     /// as online.
     /// </summary>
-    private IEnumerator CI()
+    private IEnumerator CheckOnline()
     {
         string url = _probeUrl;
         using (UnityWebRequest wb = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.MPEG))
@@ -509,11 +509,11 @@ public class PlayMusic : MonoBehaviour
             yield return wb.SendWebRequest();
             if (wb.result == UnityWebRequest.Result.ConnectionError)
             {
-                _ic = false;
+                _isOnline = false;
             }
             else
             {
-                _ic = true;
+                _isOnline = true;
             }
         }
     }
