@@ -36,8 +36,7 @@ public static class EncodeMP3
             // Samples outside [-1, 1] are clipped so the short cast cannot overflow; 0.5 becomes
             // 16383.
             intData[i] = (short)(Math.Clamp(samples[i], -1f, 1f) * rescaleFactor);
-            Byte[] byteArr = new Byte[2];
-            byteArr = BitConverter.GetBytes(intData[i]);
+            Byte[] byteArr = BitConverter.GetBytes(intData[i]);
             // BitConverter uses machine byte order, which is little-endian on the platforms Unity
             // desktop targets, matching the PCM layout.
             byteArr.CopyTo(bytesData, i * 2);

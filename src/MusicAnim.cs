@@ -53,8 +53,6 @@ public class MusicAnim : MonoBehaviour
         // it.
         _audioSource.GetOutputData(_samples, 0);
 
-        float max = Mathf.Max(_samples);
-
         // Reads _samples[i] per bar, so there must be no more bars than _sampleSize.
         for(int i = 0; i < _uiList.Count; i++)
         {

@@ -503,8 +503,7 @@ public class PlayMusic : MonoBehaviour
     /// </summary>
     private IEnumerator CheckOnline()
     {
-        string url = _probeUrl;
-        using (UnityWebRequest wb = UnityWebRequestMultimedia.GetAudioClip(url, AudioType.MPEG))
+        using (UnityWebRequest wb = UnityWebRequestMultimedia.GetAudioClip(_probeUrl, AudioType.MPEG))
         {
             yield return wb.SendWebRequest();
             if (wb.result == UnityWebRequest.Result.ConnectionError)

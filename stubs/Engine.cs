@@ -340,7 +340,6 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public static float Max(params float[] values) => values.Max();
         public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
     }
 
