@@ -29,7 +29,7 @@ public static class EncodeMP3
         Byte[] bytesData = new Byte[samples.Length * 2];
 
         // Multiple to rescale data from [-1, 1] to [-32768, +32767]
-        float rescaleFactor = 32767;
+        float rescaleFactor = short.MaxValue;
 
         for (int i = 0; i < samples.Length; i++)
         {
