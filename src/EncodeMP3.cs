@@ -43,14 +43,14 @@ public static class EncodeMP3
         }
 
         //Save the file and get it to the provided path
-        File.WriteAllBytes(path, ConvertWavToMp3(bytesData, bitRate, new NAudio.Wave.WaveFormat(clip.frequency, 16, clip.channels)));
+        File.WriteAllBytes(path, ConvertWavToMp3(bytesData, bitRate, new WaveFormat(clip.frequency, 16, clip.channels)));
     }
 
     /// <summary>
     /// The format is the clip's own rate and channel count at 16 bits, so the MP3 keeps its speed
     /// and pitch.
     /// </summary>
-    static byte[] ConvertWavToMp3(byte[] wavFile, int bitRate, NAudio.Wave.WaveFormat format)
+    static byte[] ConvertWavToMp3(byte[] wavFile, int bitRate, WaveFormat format)
     {
         // Stream to get memory stream from byte array
         var retMs = new MemoryStream();

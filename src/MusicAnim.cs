@@ -7,7 +7,7 @@ public class MusicAnim : MonoBehaviour
     [SerializeField]
     private AudioSource _audioSource;
 
-    [RangeAttribute(1,100)]
+    [Range(1,100)]
     [SerializeField]
     private int _lerpSpeed = 20;
 

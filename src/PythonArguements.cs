@@ -181,7 +181,7 @@ public class PythonArguements : MonoBehaviour
             Debug.Log(_songsId.Count);
             SetSearchDetail();
         }
-        catch (System.Exception e)
+        catch (Exception e)
         {
             // A missing or unreadable file only logs, and the previous results stay on screen.
             Debug.Log(e.ToString());
