@@ -114,7 +114,7 @@ public class PlayMusic : MonoBehaviour
         // AddPlayingList. An empty id marks a local file, which has no lyrics.
         if(!string.IsNullOrEmpty(_musicDetail[_playingMusic]))
         {
-            if(!instance.InternatCheck())
+            if(!instance.InternetCheck())
             {
                 instance.ShowInterTip();
                 return;
@@ -486,7 +486,7 @@ public class PlayMusic : MonoBehaviour
     }
 
     private bool _isOnline = false;
-    public bool InternatCheck()
+    public bool InternetCheck()
     {
         return _isOnline;
     }

@@ -68,7 +68,7 @@ public class PythonArguements : MonoBehaviour
         }
 
         // Search is refused while the last connectivity probe failed.
-        if(!PlayMusic.instance.InternatCheck())
+        if(!PlayMusic.instance.InternetCheck())
         {
             PlayMusic.instance.ShowInterTip();
             return;

@@ -58,7 +58,7 @@ public class SetSearchDetail : MonoBehaviour
 
     public void PlayClicked()
     {
-        if (!PlayMusic.instance.InternatCheck())
+        if (!PlayMusic.instance.InternetCheck())
         {
             PlayMusic.instance.ShowInterTip();
             return;
